@@ -1,0 +1,24 @@
+-- Sample rows for the SQL Server stand-in (stubs/tds.py).
+INSERT INTO Users VALUES ('erik', 'ACME', 'ACME', 0, 0, 0);
+INSERT INTO Users VALUES ('maria', 'ACME', 'ACME', 0, 1, 0);
+INSERT INTO Users VALUES ('anna', 'ACME', 'ACME', 1, 0, 0);
+INSERT INTO Users VALUES ('henrik', 'SUPPORT', 'SUPPORT', 0, 0, 1);
+INSERT INTO Users VALUES ('o''brien', 'BETA', 'BETA', 0, 0, 0);
+INSERT INTO Debits VALUES (1, 1200);
+INSERT INTO Debits VALUES (2, 350);
+INSERT INTO Debits VALUES (3, 999);
+INSERT INTO Debits VALUES (4, 80);
+INSERT INTO Debits VALUES (5, 45);
+INSERT INTO Inventory VALUES (1, NULL, 'SN-1001', 'E-1', 1, 0, 101, 'erik', 'ACME', '2026-03-02 09:15:00', 1, 1, 1);
+INSERT INTO Inventory VALUES (2, NULL, 'SN-1002', 'E-2', 1, 0, 2001, 'erik', 'ACME', '2026-03-05 14:00:00', 1, 1, 2);
+INSERT INTO Inventory VALUES (3, NULL, 'SN-1003', 'E-3', 0, 1, 6001, 'erik', 'ACME', '2026-04-11 08:30:00', 1, 0, 3);
+INSERT INTO Inventory VALUES (4, NULL, 'SN-1004', 'E-4', 1, 0, 3001, 'maria', 'ACME', '2026-05-20 11:00:00', 0, 0, NULL);
+INSERT INTO Inventory VALUES (5, NULL, 'SN-1005', 'E-5', 1, 0, 7101, 'maria', 'ACME', '2026-06-01 16:45:00', 1, 1, 4);
+INSERT INTO Inventory VALUES (6, NULL, 'SN-1006', 'S-1', 1, 0, 4001, 'henrik', 'SUPPORT', '2026-06-15 10:00:00', 0, 0, NULL);
+INSERT INTO Inventory VALUES (7, NULL, 'SN-1007', 'B-1', 1, 0, 1302, 'o''brien', 'BETA', '2026-07-01 12:00:00', 1, 1, 5);
+INSERT INTO Inventory VALUES (8, NULL, 'SN-1008', 'B-2', 1, 0, 7201, 'o''brien', 'BETA', '2026-07-02 12:00:00', 0, 0, NULL);
+INSERT INTO Texts VALUES ('en', 'Devices.aspx', 'lblTitle', 'Devices');
+INSERT INTO Texts VALUES ('en', 'Devices.aspx', 'btnBack', 'Back');
+INSERT INTO Texts VALUES ('en', 'Devices.aspx', 'cmbFilterDeviceOwners0', 'my devices');
+INSERT INTO Texts VALUES ('en', 'Devices.aspx', 'cmbFilterDeviceTypes2', 'environment');
+INSERT INTO Texts VALUES ('en', 'Devices.aspx', 'cmbSelectLayout1', 'activation');
