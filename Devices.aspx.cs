@@ -280,8 +280,13 @@ public partial class frmDevices : PageBase
 
         sqlDevices.FilterExpression = Exp;
 
-        // Set after FilterExpression is assigned, because GetDebitSum reads it.
-        gridDevices.Columns[9].FooterText = GetDebitSum();       
+        // Set after FilterExpression is assigned, because GetDebitSum reads it. A new footer text
+        // makes the grid bind again, so the text is set only when it changes.
+        string DebitSum = GetDebitSum();
+        if (gridDevices.Columns[9].FooterText != DebitSum)
+        {
+            gridDevices.Columns[9].FooterText = DebitSum;
+        }
     }
     
     protected void SelectLayout(string Layout)
