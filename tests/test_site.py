@@ -32,8 +32,8 @@ class Browser:
     # Posts the current page's form back, with the hidden fields and the selected list values.
     def post(self, **fields):
         form = dict(re.findall(r'<input type="hidden" name="([^"]+)" id="[^"]*" value="([^"]*)"', self.page))
-        for name, options in re.findall(r'<select name="([^"]+)".*?>(.*?)</select>', self.page, re.S):
-            form[name] = re.search(r'selected="selected" value="([^"]*)"', options).group(1)
+        for name in re.findall(r'<select name="([^"]+)"', self.page):
+            form[name] = self.selected(name)
         form.update(fields)
         action = re.search(r'<form [^>]*action="([^"]*)"', self.page).group(1)
         return self.get(urljoin(self.url, html.unescape(action)), form)
@@ -42,12 +42,13 @@ class Browser:
         return self.post(__EVENTTARGET=control, **{control: value})
 
     def options(self, control):
-        options = re.search(r'<select name="%s".*?</select>' % control, self.page, re.S).group(0)
-        return re.findall(r'value="([^"]*)"', options)
+        return re.findall(r'value="([^"]*)"', self.select(control))
 
     def selected(self, control):
-        options = re.search(r'<select name="%s".*?</select>' % control, self.page, re.S).group(0)
-        return re.search(r'selected="selected" value="([^"]*)"', options).group(1)
+        return re.search(r'selected="selected" value="([^"]*)"', self.select(control)).group(1)
+
+    def select(self, control):
+        return re.search(r'<select name="%s".*?</select>' % control, self.page, re.S).group(0)
 
     def devices(self):
         return [int(i) for i in re.findall(r"Device\.aspx\?ID=(\d+)&amp;ref=Devices\.aspx&#39;", self.page)]
