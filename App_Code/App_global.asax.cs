@@ -46,15 +46,16 @@ namespace ASP {
                         SqlDataSource1.SelectParameters.Add("UserLoginName", loginNameSplitted[1]);
                         SqlDataSource1.SelectParameters.Add("UserGroupName", loginNameSplitted[0]);
                     }
-                    // Rows[0] throws when no user matches; the empty catch below then swallows it,
-                    // leaving UserInfo and UserLoginName unset while the language is already
-                    // stored.
+                    // Rows[0] throws when no user matches; the catch below then abandons the session
+                    // and rethrows, so no session goes on without UserInfo and UserLoginName.
                     dsUser dsUser = dsUser.Parse(((System.Data.DataView)(SqlDataSource1.Select(System.Web.UI.DataSourceSelectArguments.Empty))).Table.Rows[0]);
                     Session["UserInfo"] = dsUser;
                     Session["UserLoginName"] = dsUser.UserLoginName;
                 }
             }
             catch {
+                Session.Abandon();
+                throw;
             }
         }
         private void Session_End(object sender, System.EventArgs e) {

@@ -86,8 +86,12 @@ class SiteTest(unittest.TestCase):
                              ('anna', ['0', '1', '9'])]:
             self.assertEqual(owners, devices_of(name).options('cmbFilterDeviceOwners'), name)
         for name in ['BETA\\maria', 'nobody']:
+            browser = Browser()
+            browser.get('/')
             with self.assertRaises(HTTPError, msg=name):
-                devices_of(name)
+                browser.post(txtName=name, txtRoles='', btnLogin='Sign in')
+            with self.assertRaises(HTTPError, msg=name):
+                browser.get('/')
 
     def test_owner_filter(self):
         self.assertEqual([1, 2, 3], devices_of('erik').devices())
