@@ -18,7 +18,6 @@ public partial class frmDevices : PageBase
 
     protected void Page_Init(object sender, EventArgs e)
     {
-        string LanguageID = Session["DuoSTATIONLangID"].ToString();
         CurrentUser = Session["UserInfo"] as dsUser;
 
         //Put texts and descriptions in dropdown lists
@@ -85,7 +84,6 @@ public partial class frmDevices : PageBase
         using (System.Data.SqlClient.SqlConnection Connection = new System.Data.SqlClient.SqlConnection())
         {
             Connection.ConnectionString = ConfigurationManager.ConnectionStrings["DuoSTATIONConnectionString"].ConnectionString;
-            string Result = "";
             // The FilterExpression set in sqlDevices_Selecting is reused here, so the footer total
             // covers the same owners and types as the grid rows.
             string FilterExpression = sqlDevices.FilterExpression;
@@ -103,8 +101,7 @@ public partial class frmDevices : PageBase
             System.Data.SqlClient.SqlCommand Command = new System.Data.SqlClient.SqlCommand(Statement, Connection);
             // SUM over no rows gives DBNull, whose ToString is an empty string, so the footer
             // stays blank instead of showing zero.
-            Result = Command.ExecuteScalar().ToString();
-            return Result;
+            return Command.ExecuteScalar().ToString();
         }
     }
 
@@ -159,7 +156,7 @@ public partial class frmDevices : PageBase
         for (int i = 0; i < cmbFilter.Items.Count; i++)
         {
             Item = cmbFilter.Items[i];
-            sText = dsLanguage.GetText(this, Key + Item.Value.ToString(), LanguageID, Item.Text);
+            sText = dsLanguage.GetText(this, Key + Item.Value, LanguageID, Item.Text);
             Item.Text = sText;
         }
     }
@@ -174,7 +171,7 @@ public partial class frmDevices : PageBase
         for (int i = 0; i < cmbData.Items.Count; i++)
         {
             Item = cmbData.Items[i];
-            sText = dsLanguage.GetText(this, Key + Item.Value.ToString(), LanguageID, Item.Text);
+            sText = dsLanguage.GetText(this, Key + Item.Value, LanguageID, Item.Text);
             Item.Text = sText;
         }
     }
@@ -224,11 +221,11 @@ public partial class frmDevices : PageBase
         // keeps a login name such as O'Hara inside the SQL literal.
         if (cmbFilterDeviceOwners.SelectedValue == "0")
         {
-            sFilterOwners = "(InventoryUserName='" + ("" + CurrentUser.UserLoginName).Replace("'", "''") + "')"; ;
+            sFilterOwners = "(InventoryUserName='" + ("" + CurrentUser.UserLoginName).Replace("'", "''") + "')";
         }
         else if (cmbFilterDeviceOwners.SelectedValue == "1")
         {
-            sFilterOwners = "(InventoryCustomerID='" + ("" + CurrentUser.UserCustomerID).Replace("'", "''") + "')"; ;
+            sFilterOwners = "(InventoryCustomerID='" + ("" + CurrentUser.UserCustomerID).Replace("'", "''") + "')";
         }
         else if (cmbFilterDeviceOwners.SelectedValue == "9")
         {
@@ -346,8 +343,7 @@ public partial class frmDevices : PageBase
 
     protected void cmbSelectLayout_SelectedIndexChanged(object sender, EventArgs e)
     {
-        string sLayout = "";
-        sLayout = cmbSelectLayout.SelectedValue;
+        string sLayout = cmbSelectLayout.SelectedValue;
         // Saved to both cookie and session, so the choice survives the session and is reapplied on
         // the next first load.
         Util.SaveSettingToCookie(this.Page, KeyDevicesSelectLayout, sLayout);
