@@ -195,7 +195,7 @@ public partial class frmDevices : PageBase
         {
             // Every data row links to the device page for its InventoryID and names this page as
             // the return target.
-            e.Row.Attributes.Add("onClick", "javacript:window.location='Device.aspx?ID=" + (e.Row.DataItem as DataRowView)["InventoryID"] + "&ref=Devices.aspx';");
+            e.Row.Attributes.Add("onClick", "javascript:window.location='Device.aspx?ID=" + (e.Row.DataItem as DataRowView)["InventoryID"] + "&ref=Devices.aspx';");
             // Overwritten for each bound row, so after binding it holds the InventoryID of the
             // last row on the page.
             Session["DeviceRowId"] = (e.Row.DataItem as DataRowView)["InventoryID"];
