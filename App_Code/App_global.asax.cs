@@ -1,7 +1,5 @@
 namespace ASP {
-    [System.Runtime.CompilerServices.CompilerGlobalScopeAttribute()]
     public class global_asax : System.Web.HttpApplication {
-        private static bool __initialized;
         private void Application_Start(object sender, System.EventArgs e) {
         }
         private void Application_End(object sender, System.EventArgs e) {
@@ -76,18 +74,5 @@ namespace ASP {
                 }
             }
         }
-
-		[System.Diagnostics.DebuggerNonUserCodeAttribute()]
-		public global_asax() {
-			if (!__initialized) {
-				__initialized = true;
-			}
-		}
-		
-		protected System.Web.Profile.DefaultProfile Profile {
-			get {
-				return ((System.Web.Profile.DefaultProfile)(this.Context.Profile));
-			}
-		}
 	}
 }
